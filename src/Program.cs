@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using Google.Apis.Auth.OAuth2;
 using Google.Apis.Sheets.v4;
 using Google.Apis.Sheets.v4.Data;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 
 
@@ -89,7 +91,51 @@ namespace DraraRel
             }
         }
 
-        
+        /// <summary>
+        /// Rebuilds today's tab of each report from the database, in the order of the tabs.
+        /// </summary>
+        static void googlesheetdataupdate()
+        {
+            updatereportsheet(tempsheetNamesummary, "SELECT * FROM DailyReportSummary", AppendRowsToSheetsummary);
+            updatereportsheet(tempsheetNamedetails, "SELECT * FROM DailyReportDetails", AppendRowsToSheet);
+            updatereportsheet(tempsheetNameNA, "SELECT * FROM DailyReportNA", AppendRowsToSheetNA);
+            updatereportsheet(tempsheetNameDCJobWork, "SELECT * FROM DailyReportDCJobWork", AppendRowsToSheetDCJobWork);
+            updatereportsheet(tempsheetNamesales, "SELECT * FROM DailyReportSales", AppendRowsToSheetSales);
+            updatereportsheet(tempsheetNameGRNPurchase, "SELECT * FROM DailyReportGRNPurchase", AppendRowsToSheetGRN);
+            updatereportsheet(tempsheetNameGRNOthers, "SELECT * FROM DailyReportGRNOthers", AppendRowsToSheetGRNOthers);
+            updatereportsheet(tempsheetNamePO, "SELECT * FROM DailyReportPO", AppendRowsToSheetPO);
+            updatereportsheet(tempsheetNameOpenPOs, "SELECT * FROM DailyReportOpenPOs", AppendRowsToSheetOpenPOs);
+            updatereportsheet(tempsheetNameKitIssue, "SELECT * FROM DailyReportKitIssue", AppendRowsToSheetKitIssue);
+            updatereportsheet(tempsheetNameGrnProcess, "SELECT * FROM DailyReportGRNProcess", AppendRowsToSheetGRNProcess);
+            updatereportsheet(tempsheetNameTracking, "SELECT * FROM DailyReportTracking", AppendRowsToSheetTracking);
+            updatereportsheet(tempsheetNamebalancetoPlan, "SELECT * FROM DailyReportBalanceToPlan", AppendRowsToSheetbalplan);
+            updatereportsheet(tempsheetNameSimProduction, "SELECT * FROM DailyReportSimProduction", AppendRowsToSheetSimProduction);
+            updatereportsheet(tempsheetNameSimBOM, "SELECT * FROM DailyReportSimBOM", AppendRowsToSheetSimBOM);
+        }
+
+        /// <summary>
+        /// Reads one report and writes it to a fresh tab: the column names as row 1, then the rows
+        /// with DBNull as empty text, then row 1 frozen and bold.
+        /// </summary>
+        static void updatereportsheet(string sheetName, string query, Action<List<IList<object>>> appendRows)
+        {
+            DataTable dataTable = new DataTable();
+            using (SqlConnection conn = new SqlConnection(connStr))
+            using (SqlDataAdapter adapter = new SqlDataAdapter(query, conn))
+            {
+                adapter.Fill(dataTable);
+            }
+
+            DeleteSheetIfExists(sheetName);
+            CreateSheetIfNotExists(sheetName);
+            AddHeadersIfMissing(sheetName, dataTable.Columns.Cast<DataColumn>().Select(c => (object)c.ColumnName).ToList());
+            List<IList<object>> rows = dataTable.Rows.Cast<DataRow>()
+                .Select(r => (IList<object>)r.ItemArray.Select(v => v is DBNull ? "" : v).ToList()).ToList();
+            if (rows.Count > 0)
+                appendRows(rows);
+            FormatHeaderRow(sheetName);
+        }
+
 
         /// <summary>
         /// Logging swallows its own exceptions, so a missing or locked log file never stops the
