@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Globalization;
 using Google.Apis.Auth.OAuth2;
 using Google.Apis.Sheets.v4;
 using Google.Apis.Sheets.v4.Data;
@@ -39,7 +40,7 @@ namespace DraraRel
                 DateTime targetDate = DateTime.Now.AddDays(-3);
                 // "d/M/yyyy" has no zero padding, so 7 March 2024 becomes "7/3/2024". Tab names
                 // must use exactly this format or they will not match.
-                string sheetNameDatePart = targetDate.ToString("d/M/yyyy");
+                string sheetNameDatePart = targetDate.ToString("d/M/yyyy", CultureInfo.InvariantCulture);
 
                 string[] prefixes = new string[]
                 {

@@ -1,6 +1,7 @@
 using System;
 using System.Data.SqlClient;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -17,9 +18,9 @@ namespace DraraRel.Tests
     public class RunTests : IDisposable
     {
         const string LogFile = @"E:\newdesign\Interfaceservice\automail\drararel\DailyReportLog.txt";
-        static readonly string Today = DateTime.Now.ToString("d/M/yyyy");
-        static readonly string ThreeDaysAgo = DateTime.Now.AddDays(-3).ToString("d/M/yyyy");
-        static readonly string FourDaysAgo = DateTime.Now.AddDays(-4).ToString("d/M/yyyy");
+        static readonly string Today = DateTime.Now.ToString("d/M/yyyy", CultureInfo.InvariantCulture);
+        static readonly string ThreeDaysAgo = DateTime.Now.AddDays(-3).ToString("d/M/yyyy", CultureInfo.InvariantCulture);
+        static readonly string FourDaysAgo = DateTime.Now.AddDays(-4).ToString("d/M/yyyy", CultureInfo.InvariantCulture);
         readonly string directory = Directory.CreateTempSubdirectory().FullName;
         Process server;
 
@@ -44,8 +45,13 @@ namespace DraraRel.Tests
                 INSERT INTO DailyReportKitIssue VALUES ('K-1', '01/02', 'WO-7', '007', 3);");
             AddTabs("sales-" + ThreeDaysAgo, "Sales-" + FourDaysAgo, "Sales-" + Today);
             Spreadsheets().Values.Update(new ValueRange { Values = new[] { new object[] { "an earlier run" } } }, "YOUR_SPREADSHEET_ID", "Sales-" + Today + "!A1").Execute();
+            // Tab names keep their slashes on a machine whose date separator is a dot.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            CultureInfo.CurrentCulture.DateTimeFormat.DateSeparator = ".";
 
             RunMain();
+            CultureInfo.CurrentCulture = culture;
 
             var sheets = GetSpreadsheet().Sheets;
             string[] prefixes = { "S-", "D-", "NA-", "DCJobWork-", "Sales-", "GRNPurchase-", "GRNOthers-", "PO-", "OpenPos-", "KitIssue-", "GRNProcess-", "Tracking-", "BalanceToPlan-", "SimProduction-", "SimBOM-" };
