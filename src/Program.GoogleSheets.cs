@@ -19,7 +19,7 @@ namespace DraraRel
         /// built from it changes each day. The value is read once per process, so a run that
         /// crosses midnight keeps the start date.
         /// </summary>
-        static string currentdate = Convert.ToString(DateTime.Now.Day + "/" + DateTime.Now.Month + "/" + DateTime.Now.Year);
+        static string currentdate = DateTime.Now.Day + "/" + DateTime.Now.Month + "/" + DateTime.Now.Year;
         static string logFile = @"E:\newdesign\Interfaceservice\automail\drararel\DailyReportLog.txt";
         static string connStr = System.Configuration.ConfigurationManager.ConnectionStrings["connstring"].ConnectionString;
 

@@ -26,8 +26,6 @@ namespace DraraRel
             string outputExcelPath = "";
             string outputExcelpath_grn = "";
             string outputExcelpath_po = "";
-            DataTable dataTable = new DataTable();
-            DataTable dsmonth = new DataTable();
             try
             {
                 Log("Task Started.");
